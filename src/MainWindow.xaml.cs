@@ -307,7 +307,7 @@ namespace VSMD
                 // status unchanged.
                 if (vsmd_information.comPort.IsOpen == false)
                 {
-                    vsmd_information.statusString = "Success to close serial port : " + com_ports.SelectedIndex + ".";
+                    vsmd_information.statusString = "Success to close serial port : " + com_ports.SelectedValue + ".";
                     vsmd_information.statusMode = 1;
                 }
                 else
@@ -691,6 +691,11 @@ namespace VSMD
 
         private void hand_shake()
         {
+            // NMT "start remote node" (0x01) to all nodes (0x00).
+            CanData cmd = new CanData();
+            cmd.std_id = 0x000;
+            cmd.data = new byte[] { 0x01, 0x00 };
+            vsmd_information.sendBroadcast(cmd.getCmd());
         }
 
 

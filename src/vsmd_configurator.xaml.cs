@@ -394,9 +394,6 @@ namespace VSMD
 			if (bdr != info.bdr)
 			{
 				bdr = info.bdr;
-				// bdr is used as a combo index here, but the bdr handler stores the raw rate from
-				// bdr_values. A device value outside 0-20 therefore gives an index the combo does
-				// not have.
 				param_bdr.SelectedIndex = (int)bdr;
 			}
 		}
@@ -2696,11 +2693,11 @@ namespace VSMD
 			UInt32 tmp_val = bdr_values[(int)sel];
 			if (info != null)
 			{
-				if (info.bdr != tmp_val)
+				if (info.bdr != sel)
 				{
 					sdo_write(0x2021, 0, tmp_val);
 				}
-				bdr = info.bdr = tmp_val;
+				bdr = info.bdr = sel;
 			}
 		}
 		/// <summary>

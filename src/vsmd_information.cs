@@ -346,9 +346,8 @@ namespace VSMD
                 try
                 {
                     comPort.Write(cmd, 0, cmd.Length);
-                    // Stores the array's type name rather than its contents. resString is emptied
-                    // for each sent frame.
-                    cmdString = cmd.ToString();
+                    // resString is emptied for each sent frame.
+                    cmdString = BitConverter.ToString(cmd);
                     resString = "";
                 }
                 catch
@@ -1079,6 +1078,8 @@ namespace VSMD
                 return;
             }
             #endregion
+
+            resString = BitConverter.ToString(res, 0, size);
 
             // First byte 0x00 or 0x01 carries a CAN frame. First byte 0x10 is a bridge status
             // reply, and 0x10 followed by 1 marks the CAN side as open.

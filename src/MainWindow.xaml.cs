@@ -125,12 +125,12 @@ namespace VSMD
                 vsmd_information.statusString = "";
             }
 
-            if (vsmd_information.cmdString != null && (!cmd_cmd.Equals(vsmd_information.cmdString)))
+            if (vsmd_information.cmdString != null && (!cmd_cmd.Text.Equals(vsmd_information.cmdString)))
             {
                 cmd_cmd.Text = vsmd_information.cmdString;
             }
 
-            if (!cmd_res.Equals(vsmd_information.resString))
+            if (!string.Equals(cmd_res.Text, vsmd_information.resString))
             {
                 cmd_res.Text = vsmd_information.resString;
             }
@@ -263,13 +263,13 @@ namespace VSMD
         /// </summary>
         private void serialPortOpen()
         {
-            vsmd_information.comPort.PortName = "" + com_ports.SelectedValue;
-            vsmd_information.comPort.BaudRate = 115200;
-            vsmd_information.comPort.Parity = Parity.None;
-            vsmd_information.comPort.DataBits = 8;
-            vsmd_information.comPort.StopBits = StopBits.One;
             try
             {
+                vsmd_information.comPort.PortName = "" + com_ports.SelectedValue;
+                vsmd_information.comPort.BaudRate = 115200;
+                vsmd_information.comPort.Parity = Parity.None;
+                vsmd_information.comPort.DataBits = 8;
+                vsmd_information.comPort.StopBits = StopBits.One;
                 vsmd_information.comPort.Open();
             }
             catch
@@ -468,6 +468,10 @@ namespace VSMD
                                 cmd.data[6] = byte.Parse(tokens[8], System.Globalization.NumberStyles.HexNumber);
                                 cmd.data[7] = byte.Parse(tokens[9], System.Globalization.NumberStyles.HexNumber);
                                 vsmd_information.sendBroadcast(cmd.getCmd());
+                            }
+                            else
+                            {
+                                exceptionFlag = true;
                             }
                         }
                         catch

@@ -400,6 +400,7 @@ namespace VSMD{
             // The handler is attached once here. Calling this twice adds the handler twice and
             // throws on the second Thread.Start.
             comPort.DataReceived += dataRecievedHandler;
+            isSerialPortThreadRunning = true;
             serialPortThread.Start();
 
         }
@@ -417,13 +418,13 @@ namespace VSMD{
 
             if (flg)
             {
-                comPort.PortName = comString;
-                comPort.BaudRate = baudrate;
-                comPort.Parity = System.IO.Ports.Parity.None;
-                comPort.DataBits = 8;
-                comPort.StopBits = System.IO.Ports.StopBits.One;
                 try
                 {
+                    comPort.PortName = comString;
+                    comPort.BaudRate = baudrate;
+                    comPort.Parity = System.IO.Ports.Parity.None;
+                    comPort.DataBits = 8;
+                    comPort.StopBits = System.IO.Ports.StopBits.One;
                     comPort.Open();
                 }
                 catch
@@ -1063,6 +1064,12 @@ namespace VSMD{
                     {
                         // The cid prefix is added when the command is sent, not when it is queued.
                         cmdString = this.cid + " " + cmdList[0];
+                        // A cid change goes out under the old cid; later commands take the new one.
+                        uint newCid;
+                        if (cmdList[0].StartsWith("cfg cid=") && UInt32.TryParse(cmdList[0].Substring(8), out newCid))
+                        {
+                            this.cid = newCid;
+                        }
                         cmdList.RemoveAt(0);
                     }
                 }
@@ -1150,9 +1157,8 @@ namespace VSMD{
 
         public void setCid(uint cid)
         {
-            // The local cid changes before the queued command goes out, so "cfg cid=" is sent with
-            // the new cid as its prefix, not the old one.
-            this.cid = cid;
+            // The local cid changes when getCommand sends this, so "cfg cid=" still reaches the
+            // controller under its old cid.
             sendCommand("cfg cid=" + cid.ToString("d"));
         }
 

@@ -918,7 +918,7 @@ namespace VSMD
 				}
 			}
 			//update valid pin
-			if (info.v_nmos==1)
+			if (info.v_nmos=='1')
 			{
 				info.snr_o_valid = 0x3C;
 				info.snr_valid = 0x3C;
@@ -3268,8 +3268,9 @@ namespace VSMD
 		{
 		}
 		/// <summary>
-		/// Writes all four shake settings before the start command. Parse throws on bad text, and
-		/// the exception is not caught here. cycles_time is sent as two bytes.
+		/// Writes all four shake settings before the start command. Parse throws on bad text before
+		/// anything is written; the click handlers catch it and send nothing. cycles_time is sent
+		/// as two bytes.
 		/// </summary>
 		private void write_shake_params()
 		{
@@ -3287,13 +3288,27 @@ namespace VSMD
 		/// </summary>
 		private void btn_shake_cycels_Click(object sender, RoutedEventArgs e)
 		{
-			write_shake_params();
-			sdo_write(0x2010, 0, (UInt16)0x0A01);
+			try
+			{
+				write_shake_params();
+				sdo_write(0x2010, 0, (UInt16)0x0A01);
+			}
+			catch
+			{
+				show_error("error shake value.");
+			}
 		}
 		private void btn_shake_time_Click(object sender, RoutedEventArgs e)
 		{
-			write_shake_params();
-			sdo_write(0x2010, 0, (UInt16)0x0A02);
+			try
+			{
+				write_shake_params();
+				sdo_write(0x2010, 0, (UInt16)0x0A02);
+			}
+			catch
+			{
+				show_error("error shake value.");
+			}
 		}
 		private void btn_shake_stop_Click(object sender, RoutedEventArgs e)
 		{
@@ -3301,38 +3316,80 @@ namespace VSMD
 		}
 		/// <summary>
 		/// The output value is added to the command word, so with Byte values it stays within the
-		/// low byte. Commands 0x0B-0x0D drive NMOS1-3 and 0x0E-0x10 set SV1-3. Byte.Parse throws on
-		/// text outside 0-255.
+		/// low byte. Commands 0x0B-0x0D drive NMOS1-3 and 0x0E-0x10 set SV1-3. Text outside 0-255
+		/// sends nothing.
 		/// </summary>
 		private void btn_nmos1_Click(object sender, RoutedEventArgs e)
 		{
-			Byte value = Byte.Parse(nmos1_value.Text);
-			sdo_write(0x2010, 0, (UInt16)(0x0B00 + value));
+			try
+			{
+				Byte value = Byte.Parse(nmos1_value.Text);
+				sdo_write(0x2010, 0, (UInt16)(0x0B00 + value));
+			}
+			catch
+			{
+				show_error("error output value, (0 - 255)");
+			}
 		}
 		private void btn_sv1_Click(object sender, RoutedEventArgs e)
 		{
-			Byte value = Byte.Parse(nmos1_value.Text);
-			sdo_write(0x2010, 0, (UInt16)(0x0E00 + value));
+			try
+			{
+				Byte value = Byte.Parse(nmos1_value.Text);
+				sdo_write(0x2010, 0, (UInt16)(0x0E00 + value));
+			}
+			catch
+			{
+				show_error("error output value, (0 - 255)");
+			}
 		}
 		private void btn_nmos2_Click(object sender, RoutedEventArgs e)
 		{
-			Byte value = Byte.Parse(nmos2_value.Text);
-			sdo_write(0x2010, 0, (UInt16)(0x0C00 + value));
+			try
+			{
+				Byte value = Byte.Parse(nmos2_value.Text);
+				sdo_write(0x2010, 0, (UInt16)(0x0C00 + value));
+			}
+			catch
+			{
+				show_error("error output value, (0 - 255)");
+			}
 		}
 		private void btn_sv2_Click(object sender, RoutedEventArgs e)
 		{
-			Byte value = Byte.Parse(nmos2_value.Text);
-			sdo_write(0x2010, 0, (UInt16)(0x0F00 + value));
+			try
+			{
+				Byte value = Byte.Parse(nmos2_value.Text);
+				sdo_write(0x2010, 0, (UInt16)(0x0F00 + value));
+			}
+			catch
+			{
+				show_error("error output value, (0 - 255)");
+			}
 		}
 		private void btn_nmos3_Click(object sender, RoutedEventArgs e)
 		{
-			Byte value = Byte.Parse(nmos3_value.Text);
-			sdo_write(0x2010, 0, (UInt16)(0x0D00 + value));
+			try
+			{
+				Byte value = Byte.Parse(nmos3_value.Text);
+				sdo_write(0x2010, 0, (UInt16)(0x0D00 + value));
+			}
+			catch
+			{
+				show_error("error output value, (0 - 255)");
+			}
 		}
 		private void btn_sv3_Click(object sender, RoutedEventArgs e)
 		{
-			Byte value = Byte.Parse(nmos3_value.Text);
-			sdo_write(0x2010, 0, (UInt16)(0x1000 + value));
+			try
+			{
+				Byte value = Byte.Parse(nmos3_value.Text);
+				sdo_write(0x2010, 0, (UInt16)(0x1000 + value));
+			}
+			catch
+			{
+				show_error("error output value, (0 - 255)");
+			}
 		}
 	}
 }

@@ -352,6 +352,8 @@ namespace VSMD
                 }
                 catch
                 {
+                    statusString = "Failed to send to serial port.";
+                    statusMode = 2;
                 }
             }
            

@@ -476,14 +476,14 @@ namespace VSMD
         {
             TokenValue rx_value = new TokenValue();
             rx_value.uData = data[0];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[1];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[2];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[3];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[4];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[1];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[2];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[3];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[4];
             return rx_value.fData;
         }
 
@@ -494,14 +494,14 @@ namespace VSMD
         {
             TokenValue rx_value = new TokenValue();
             rx_value.uData = data[0];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[1];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[2];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[3];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[4];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[1];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[2];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[3];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[4];
             return rx_value.uData;
 
         }
@@ -513,14 +513,14 @@ namespace VSMD
         {
             TokenValue rx_value = new TokenValue();
             rx_value.uData = data[0];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[1];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[2];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[3];
-            rx_value.uData = (uint)rx_value.uData << 7;
-            rx_value.uData = (uint)rx_value.uData | data[4];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[1];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[2];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[3];
+            rx_value.uData = rx_value.uData << 7;
+            rx_value.uData = rx_value.uData | data[4];
             return rx_value.iData;
 
         }
@@ -555,28 +555,23 @@ namespace VSMD
                         if (sdo_type == 0x02) {
                             TokenValue tv = new TokenValue();
                             ushort xIndex = (ushort)((canData.data[2] << 8) + canData.data[1]);
-                            byte xSubIndex = (byte)canData.data[3];
-                            // Count of valid data bytes from bits 2-3 of byte 0; the branches
-                            // below ignore it and always read bytes 4-7.
-                            int dataLength = 4 - ((canData.data[0] >> 2) & 0x07);
                             // Bytes 4-7 build a little-endian 32-bit value. Example: 0x10, 0x27,
                             // 0, 0 gives 10000.
-                            tv.uData = (uint)canData.data[7];
-                            tv.uData = (uint)tv.uData << 8;
-                            tv.uData = (uint)tv.uData + canData.data[6];
+                            tv.uData = canData.data[7];
+                            tv.uData = tv.uData << 8;
+                            tv.uData = tv.uData + canData.data[6];
                             tv.uData = tv.uData << 8;
                             tv.uData = tv.uData + canData.data[5];
                             tv.uData = tv.uData << 8;
                             tv.uData = tv.uData + canData.data[4];
-                            ushort value16 = (ushort)((ushort)tv.uData & 0xffff);
                             #region RECV
                             /* DEV Version info*/
                             if (xIndex == 0x200F)
                             {
                                 {
-                                    v_ctrl = (byte)canData.data[4];
-                                    v_type = (byte)canData.data[5];
-                                    v_mcs = (byte)canData.data[6];
+                                    v_ctrl = canData.data[4];
+                                    v_type = canData.data[5];
+                                    v_mcs = canData.data[6];
                                     // Byte 7 is in tenths, so 35 gives 3.5.
                                     CUR_MAX = canData.data[7] * 0.1f;
 
@@ -585,19 +580,19 @@ namespace VSMD
                             }
                             else if (xIndex == 0x1009)
                             {
-                                v_nmos = (byte)(canData.data[4]);
+                                v_nmos = canData.data[4];
                             }
                             else if (xIndex == 0x100A)
                             {
                                 {
                                     // The four bytes are ASCII characters shown as "a.b.cd". Bytes
                                     // '1','2','0','5' give "1.2.05".
-                                    v_ver = ((char)(byte)canData.data[4]).ToString();
+                                    v_ver = ((char)canData.data[4]).ToString();
                                     v_ver += ".";
-                                    v_ver += ((char)(byte)canData.data[5]).ToString();
+                                    v_ver += ((char)canData.data[5]).ToString();
                                     v_ver += ".";
-                                    v_ver += ((char)(byte)canData.data[6]).ToString();
-                                    v_ver += ((char)(byte)canData.data[7]).ToString();
+                                    v_ver += ((char)canData.data[6]).ToString();
+                                    v_ver += ((char)canData.data[7]).ToString();
                                     // Each ASCII digit minus 48 ('0') gives its value;
                                     // '1','2','0','5' gives 1205.
                                     v_version = (canData.data[4] - 48) * 1000 + (canData.data[5] - 48) * 100 + (canData.data[6] - 48) * 10 + (canData.data[7] - 48);
@@ -606,7 +601,7 @@ namespace VSMD
                             else if (xIndex == 0x2020)
                             {
                                 flg_cid = true;
-                                cid = (byte)(canData.data[4]);
+                                cid = canData.data[4];
                                 // Index 0x2020 is read last in load_params_process, so isCfg
                                 // turning true marks a finished parameter load.
                                 isCfg = true;
@@ -635,7 +630,7 @@ namespace VSMD
                             else if (xIndex == 0x2022)
                             {
                                 flg_mcs = true;
-                                mcs = (uint)canData.data[4];
+                                mcs = canData.data[4];
                             }
                             else if (xIndex == 0x2023)
                             {
@@ -675,10 +670,10 @@ namespace VSMD
                                 flg_s1r = true;
                                 flg_s2f = true;
                                 flg_s2r = true;
-                                s1f = (byte)canData.data[4];
-                                s1r = (byte)canData.data[5];
-                                s2f = (byte)canData.data[6];
-                                s2r = (byte)canData.data[7];
+                                s1f = canData.data[4];
+                                s1r = canData.data[5];
+                                s2f = canData.data[6];
+                                s2r = canData.data[7];
 
                             }
                             else if (xIndex == 0x2031)
@@ -687,10 +682,10 @@ namespace VSMD
                                 flg_s3r = true;
                                 flg_s4f = true;
                                 flg_s4r = true;
-                                s3f = (byte)canData.data[4];
-                                s3r = (byte)canData.data[5];
-                                s4f = (byte)canData.data[6];
-                                s4r = (byte)canData.data[7];
+                                s3f = canData.data[4];
+                                s3r = canData.data[5];
+                                s4f = canData.data[6];
+                                s4r = canData.data[7];
 
                             }
                             else if (xIndex == 0x2032)
@@ -699,10 +694,10 @@ namespace VSMD
                                 flg_s5r = true;
                                 flg_s6f = true;
                                 flg_s6r = true;
-                                s5f = (byte)canData.data[4];
-                                s5r = (byte)canData.data[5];
-                                s6f = (byte)canData.data[6];
-                                s6r = (byte)canData.data[7];
+                                s5f = canData.data[4];
+                                s5r = canData.data[5];
+                                s6f = canData.data[6];
+                                s6r = canData.data[7];
                             }
                             else if (xIndex == 0x2033)
                             {
@@ -714,12 +709,12 @@ namespace VSMD
                                 flg_s6 = true;
                                 // Byte 4 is a bit set: bit 0 goes to s1 and so on up to bit 5 for
                                 // s6; higher bits are ignored.
-                                s1 = (byte)((byte)canData.data[4] & 1);
-                                s2 = (byte)(((byte)canData.data[4] >> 1) & 1);
-                                s3 = (byte)(((byte)canData.data[4] >> 2) & 1);
-                                s4 = (byte)(((byte)canData.data[4] >> 3) & 1);
-                                s5 = (byte)(((byte)canData.data[4] >> 4) & 1);
-                                s6 = (byte)(((byte)canData.data[4] >> 5) & 1);
+                                s1 = (byte)(canData.data[4] & 1);
+                                s2 = (byte)((canData.data[4] >> 1) & 1);
+                                s3 = (byte)((canData.data[4] >> 2) & 1);
+                                s4 = (byte)((canData.data[4] >> 3) & 1);
+                                s5 = (byte)((canData.data[4] >> 4) & 1);
+                                s6 = (byte)((canData.data[4] >> 5) & 1);
 
                             }
                             else if (xIndex == 0x2034)
@@ -728,15 +723,15 @@ namespace VSMD
                                 flg_msv = true;
                                 flg_psr = true;
                                 flg_psv = true;
-                                msr = (byte)(canData.data[4]);
-                                msv = (byte)(canData.data[5]);
-                                psr = (byte)(canData.data[6]);
-                                psv = (byte)(canData.data[7]);
+                                msr = canData.data[4];
+                                msv = canData.data[5];
+                                psr = canData.data[6];
+                                psv = canData.data[7];
                             }
                             else if (xIndex == 0x2035)
                             {
                                 flg_pud = true;
-                                pud = (byte)(canData.data[4]);
+                                pud = canData.data[4];
                             }
                             else if (xIndex == 0x2036)
                             {
@@ -756,7 +751,7 @@ namespace VSMD
                             else if (xIndex == 0x2039)
                             {
                                 flg_pae = true;
-                                pae = (byte)canData.data[4];
+                                pae = canData.data[4];
                             }
                             else if (xIndex == 0x2040)
                             {
@@ -766,17 +761,17 @@ namespace VSMD
                             else if (xIndex == 0x2041)
                             {
                                 flg_zar = true;
-                                zar = (byte)canData.data[4];
+                                zar = canData.data[4];
                             }
                             else if (xIndex == 0x2042)
                             {
                                 flg_osv = true;
-                                osv = (byte)canData.data[4];
+                                osv = canData.data[4];
                             }
                             else if (xIndex == 0x2043)
                             {
                                 flg_snr = true;
-                                snr = (byte)canData.data[4];
+                                snr = canData.data[4];
                             }
                             else if (xIndex == 0x2044)
                             {
@@ -796,7 +791,7 @@ namespace VSMD
                             else if (xIndex == 0x2047)
                             {
                                 flg_sds = true;
-                                sds = (int)canData.data[4];
+                                sds = canData.data[4];
                             }
                             else if (xIndex == 0x2050)
                             {
@@ -836,7 +831,7 @@ namespace VSMD
                             else if (xIndex == 0x2057)
                             {
                                 flg_eratio = true;
-                                eratio =(float)tv.fData;
+                                eratio = tv.fData;
                             }
                             else if (xIndex == 0x2058)
                             {
@@ -863,14 +858,13 @@ namespace VSMD
                         {
 
                             ushort xIndex = (ushort)((canData.data[2] << 8) + canData.data[1]);
-                            byte xSubIndex = (byte)canData.data[3];
-                            uint result = (uint)canData.data[7];
-                            result = (uint)result << 8;
-                            result = (uint)result + canData.data[6];
-                            result = (uint)result << 8;
-                            result = (uint)result + canData.data[5];
-                            result = (uint)result << 8;
-                            result = (uint)result + canData.data[4];
+                            uint result = canData.data[7];
+                            result = result << 8;
+                            result = result + canData.data[6];
+                            result = result << 8;
+                            result = result + canData.data[5];
+                            result = result << 8;
+                            result = result + canData.data[4];
                             // Only these three abort codes clear a parameter's flag; any other
                             // abort code leaves the flags as they were.
                             switch (result)

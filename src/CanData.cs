@@ -13,14 +13,11 @@ namespace VSMD
         }
 
         public byte[] getCmd() {
-            byte[] res = null;
-
             // The layout is 6 header bytes, then up to 8 data bytes, then 1 checksum byte, which
             // fills exactly 15. Data longer than 8 bytes makes the copy or the checksum write go
             // out of range.
             byte[] cmd = new byte[15];
             int cmd_len = 0;
-            bool result = true;
 
             cmd[0] = 0x00;
             // std_id is written big-endian into bytes 1 to 4. Byte 0 is always 0x00.
@@ -40,8 +37,7 @@ namespace VSMD
             // The checksum is the XOR of every byte before it, starting from 0.
             cmd[cmd_len] = CanData.bcc_checksum(cmd, 0, cmd_len, 0);
             cmd_len++;
-            res = CanData.toSendData(cmd, cmd_len);
-            return res;
+            return CanData.toSendData(cmd, cmd_len);
         }
 
         public void parse(byte[] res, int size) {

@@ -359,8 +359,6 @@ namespace VSMD
                 {
                     bool exceptionFlag = false;
 
-                    byte[] data = new byte[15];
-                    int index = 0;
                     string[] tokens = cmd_line.Text.Split(' ');
                     if (tokens != null)
                     {
@@ -452,7 +450,6 @@ namespace VSMD
                                 // gives 1.
                                 uint rpdoNo = (uint)(tokens[0][4] - 0x30);
                                 uint motorID = uint.Parse(tokens[1]);
-                                ulong value = byte.Parse(tokens[2], System.Globalization.NumberStyles.HexNumber);
                                 CanData cmd = new CanData();
 
                                 // COB-ID is (N+1)*0x100 plus the node id; for example rpdo1 to

@@ -24,10 +24,10 @@ namespace VSMD
         /// </summary>
         public bool isSerialPortThreadRunning { get; set; }
         /// <summary>
-        /// Slots 0 to 64 give one configurator per possible node id; the close and load loops run
-        /// to 64 inclusive, so the length must stay 65.
+        /// Slots 0 to DEV_SIZE give one configurator per possible node id; the close and load loops
+        /// run to DEV_SIZE inclusive.
         /// </summary>
-        private vsmd_configurator[] vsmd_configs = new vsmd_configurator[65];
+        private vsmd_configurator[] vsmd_configs = new vsmd_configurator[vsmd_information.DEV_SIZE + 1];
         private Thread serial_port_thread = new Thread(new ParameterizedThreadStart(serial_port_thread_process));
 
         /// <summary>
@@ -322,7 +322,7 @@ namespace VSMD
             com_mode.IsEnabled = true;
             com_hs.IsEnabled = false;
 
-            for (int i = 0; i <= 64; i++)
+            for (int i = 0; i <= vsmd_information.DEV_SIZE; i++)
             {
                 vsmd_information.get_info(i).devInfo = null;
             }
@@ -651,7 +651,7 @@ namespace VSMD
             // create motor info UI
             System.Windows.Markup.IAddChild target = motorList;
 
-            for (int i = 0; i <= 64; i++)
+            for (int i = 0; i <= vsmd_information.DEV_SIZE; i++)
             {
                 vsmd_configs[i] = new vsmd_configurator();
                 vsmd_configs[i].info = (vsmd_information.get_info(i));

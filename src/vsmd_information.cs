@@ -363,7 +363,7 @@ namespace VSMD
         /// Sized DEV_SIZE + 1 so a node id can be used directly as the index. Slot 0 is created
         /// too, but on_message never routes to it.
         /// </summary>
-        static vsmd_information[] infos = new vsmd_information[65];
+        static vsmd_information[] infos = new vsmd_information[DEV_SIZE + 1];
 
         public static bool isCanOpened = false;
 

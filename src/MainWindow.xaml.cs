@@ -376,7 +376,7 @@ namespace VSMD
 
                                 // SDO request COB-ID is 0x600 plus the node id; for example node 5
                                 // gives 0x605.
-                                cmd.std_id = (uint)(0x600 + motorID);
+                                cmd.std_id = 0x600 + motorID;
                                 cmd.data = new byte[8];
                                 // The command byte sets the expedited download size: 0x2F is 1
                                 // byte, 0x2B is 2 bytes, 0x23 is 4 bytes.
@@ -654,7 +654,7 @@ namespace VSMD
             for (int i = 0; i <= vsmd_information.DEV_SIZE; i++)
             {
                 vsmd_configs[i] = new vsmd_configurator();
-                vsmd_configs[i].info = (vsmd_information.get_info(i));
+                vsmd_configs[i].info = vsmd_information.get_info(i);
                 vsmd_configs[i].NodeId = (byte)i;
                 vsmd_configs[i].info.NodeId = (byte)i;
                 vsmd_configs[i].Visibility = Visibility.Hidden;

@@ -636,7 +636,7 @@ namespace VSMD{
                 bcc ^= res[i];
             }
 
-            return bcc == 0 ? true : false;
+            return bcc == 0;
         }
         /// <summary>
         /// The frame layout is 0xFF, cid, command type, payload, two checksum bytes, 0xFE. This
@@ -1079,9 +1079,7 @@ namespace VSMD{
 
         private string getCommandSts()
         {
-            string cmd = "sts";
-            cmd = this.cid + " " + cmd;
-            return cmd;
+            return this.cid + " sts";
         }
 
 

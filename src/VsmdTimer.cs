@@ -69,7 +69,7 @@ namespace VSMD
             }
             else
             {
-                flg = DateTime.Now.Ticks > (this.interval + lastTick) ? true : false;
+                flg = DateTime.Now.Ticks > (this.interval + lastTick);
             }
 
             return flg;

@@ -797,7 +797,7 @@ namespace VSMD
 			}
 			// The S-output checkbox is usable only when the pin type is 1 ("Output"). This runs on
 			// every update, not just on change.
-			chkbox_s1.IsEnabled= (s1==1)?true:false;
+			chkbox_s1.IsEnabled = s1 == 1;
 		}
 		unsafe public void update_s2()
 		{
@@ -817,7 +817,7 @@ namespace VSMD
 				s2 = info.s2;
 				param_s2.SelectedIndex = (int)s2;
 			}
-			chkbox_s2.IsEnabled = (s2 == 1) ? true : false;
+			chkbox_s2.IsEnabled = s2 == 1;
 		}
 		unsafe public void update_s3()
 		{
@@ -837,7 +837,7 @@ namespace VSMD
 				s3 = info.s3;
 				param_s3.SelectedIndex = (int)s3;
 			}
-			chkbox_s3.IsEnabled = (s3 == 1) ? true : false;
+			chkbox_s3.IsEnabled = s3 == 1;
 		}
 		unsafe public void update_s4()
 		{
@@ -857,7 +857,7 @@ namespace VSMD
 				s4 = info.s4;
 				param_s4.SelectedIndex = (int)s4;
 			}
-			chkbox_s4.IsEnabled = (s4 == 1) ? true : false;
+			chkbox_s4.IsEnabled = s4 == 1;
 		}
 		unsafe public void update_s5()
 		{
@@ -877,7 +877,7 @@ namespace VSMD
 				s5 = info.s5;
 				param_s5.SelectedIndex = (int)s5;
 			}
-			chkbox_s5.IsEnabled = (s5 == 1) ? true : false;
+			chkbox_s5.IsEnabled = s5 == 1;
 		}
 		unsafe public void update_s6()
 		{
@@ -897,7 +897,7 @@ namespace VSMD
 				s6 = info.s6;
 				param_s6.SelectedIndex = (int)s6;
 			}
-			chkbox_s6.IsEnabled = (s6 == 1) ? true : false;
+			chkbox_s6.IsEnabled = s6 == 1;
 		}
 		/// <summary>
 		/// Also recomputes which pins may take pull-up/down. snr_valid sets the checkbox visibility
@@ -1912,7 +1912,7 @@ namespace VSMD
 				if (msg != null)
 				{
 					vsmd_information.statusString = msg;
-					vsmd_information.statusMode = (int)0x02;
+					vsmd_information.statusMode = 2;
 				}
 			}
 			if (info.targetPos != tmp_val)
@@ -1929,7 +1929,7 @@ namespace VSMD
 			if (msg != null)
 			{
 				vsmd_information.statusString = msg;
-				vsmd_information.statusMode = (int)0x02;
+				vsmd_information.statusMode = 2;
 			}
 		}
 		/// <summary>
